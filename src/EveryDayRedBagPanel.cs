@@ -34,7 +34,7 @@ public class EveryDayRedBagPanel : MonoBehaviour
     {
         Dictionary<string, string> dic = new Dictionary<string, string>();
         dic.Add("uid", ApplicationData.Instance.UID);
-        APIRequest.Create(APIRequest.DATI_SERVER_ADDR).Send(HTTPMethods.Get, "red_packet/check_today", dic, (apiRequest, isSuccess, responseText) =>
+        APIRequest.Create(APIRequest.kAPIBaseUrl).Send(HTTPMethods.Get, "red_packet/check_today", dic, (apiRequest, isSuccess, responseText) =>
         {
             if (isSuccess)
             {
@@ -73,7 +73,7 @@ public class EveryDayRedBagPanel : MonoBehaviour
     {
         Dictionary<string, string> dic = new Dictionary<string, string>();
         dic.Add("uid", ApplicationData.Instance.UID);
-        APIRequest.Create(APIRequest.DATI_SERVER_ADDR).Send(HTTPMethods.Get, "red_packet/info", dic, (apiRequest, isSuccess, responseText) =>
+        APIRequest.Create(APIRequest.kAPIBaseUrl).Send(HTTPMethods.Get, "red_packet/info", dic, (apiRequest, isSuccess, responseText) =>
         {
             if (isSuccess)
             {
@@ -143,7 +143,7 @@ public class EveryDayRedBagPanel : MonoBehaviour
         dic.Add("kill_pass", ApplicationData.Instance.CURRENT_LEVEL.ToString());
         int temp = UnityEngine.Random.Range(10, 100);
         dic.Add("code", UnityEngine.Random.Range(100000, 1000000).ToString() + UtilTools.EncryptString("sb2" + temp + ApplicationData.Instance.UID) + temp);
-        APIRequest.Create(APIRequest.DATI_SERVER_ADDR).Send(HTTPMethods.Get, "video/in", dic, (apiRequest, isSuccess, responseText) =>
+        APIRequest.Create(APIRequest.kAPIBaseUrl).Send(HTTPMethods.Get, "video/in", dic, (apiRequest, isSuccess, responseText) =>
         {
             if (!isSuccess)
             {
@@ -154,7 +154,7 @@ public class EveryDayRedBagPanel : MonoBehaviour
         Dictionary<string, string> dic1 = new Dictionary<string, string>();
         dic1.Add("uid", ApplicationData.Instance.UID);
         dic1.Add("r_id", obj.transform.parent.name);
-        APIRequest.Create(APIRequest.DATI_SERVER_ADDR).Send(HTTPMethods.Get, "red_packet/double_four", dic1, (apiRequest, isSuccess, responseText) =>
+        APIRequest.Create(APIRequest.kAPIBaseUrl).Send(HTTPMethods.Get, "red_packet/double_four", dic1, (apiRequest, isSuccess, responseText) =>
         {
             if (isSuccess)
             {
@@ -187,7 +187,7 @@ public class EveryDayRedBagPanel : MonoBehaviour
         dic.Add("kill_pass", ApplicationData.Instance.CURRENT_LEVEL.ToString());
         int temp = UnityEngine.Random.Range(10, 100);
         dic.Add("code", UnityEngine.Random.Range(100000, 1000000).ToString() + UtilTools.EncryptString("sb3" + temp + ApplicationData.Instance.UID) + temp);
-        APIRequest.Create(APIRequest.DATI_SERVER_ADDR).Send(HTTPMethods.Get, "video/in", dic, (apiRequest, isSuccess, responseText) =>
+        APIRequest.Create(APIRequest.kAPIBaseUrl).Send(HTTPMethods.Get, "video/in", dic, (apiRequest, isSuccess, responseText) =>
         {
             if (!isSuccess)
             {
@@ -198,7 +198,7 @@ public class EveryDayRedBagPanel : MonoBehaviour
         Dictionary < string, string > dic1 = new Dictionary<string, string>();
         dic1.Add("uid", ApplicationData.Instance.UID);
         dic1.Add("r_id", obj.name);
-        APIRequest.Create(APIRequest.DATI_SERVER_ADDR).Send(HTTPMethods.Get, "red_packet/get", dic1, (apiRequest, isSuccess, responseText) =>
+        APIRequest.Create(APIRequest.kAPIBaseUrl).Send(HTTPMethods.Get, "red_packet/get", dic1, (apiRequest, isSuccess, responseText) =>
         {
             if (isSuccess)
             {
@@ -262,7 +262,7 @@ public class EveryDayRedBagPanel : MonoBehaviour
         {
             Dictionary<string, string> dic = new Dictionary<string, string>();
             dic.Add("uid", ApplicationData.Instance.UID);
-            APIRequest.Create(APIRequest.DATI_SERVER_ADDR).Send(HTTPMethods.Get, "red_packet/today", dic, (apiRequest, isSuccess, responseText) =>
+            APIRequest.Create(APIRequest.kAPIBaseUrl).Send(HTTPMethods.Get, "red_packet/today", dic, (apiRequest, isSuccess, responseText) =>
             {
                 if (isSuccess)
                 {
@@ -286,7 +286,7 @@ public class EveryDayRedBagPanel : MonoBehaviour
         dic.Add("kill_pass", ApplicationData.Instance.CURRENT_LEVEL.ToString());
         int temp = UnityEngine.Random.Range(10, 100);
         dic.Add("code", UnityEngine.Random.Range(100000, 1000000).ToString() + UtilTools.EncryptString("sb4" + temp + ApplicationData.Instance.UID) + temp);
-        APIRequest.Create(APIRequest.DATI_SERVER_ADDR).Send(HTTPMethods.Get, "video/in", dic, (apiRequest, isSuccess, responseText) =>
+        APIRequest.Create(APIRequest.kAPIBaseUrl).Send(HTTPMethods.Get, "video/in", dic, (apiRequest, isSuccess, responseText) =>
         {
             if (!isSuccess)
             {
@@ -296,7 +296,7 @@ public class EveryDayRedBagPanel : MonoBehaviour
 
         Dictionary<string, string> dic1 = new Dictionary<string, string>();
         dic1.Add("uid", ApplicationData.Instance.UID);
-        APIRequest.Create(APIRequest.DATI_SERVER_ADDR).Send(HTTPMethods.Get, "red_packet/today", dic1, (apiRequest, isSuccess, responseText) =>
+        APIRequest.Create(APIRequest.kAPIBaseUrl).Send(HTTPMethods.Get, "red_packet/today", dic1, (apiRequest, isSuccess, responseText) =>
         {
             if (isSuccess)
             {

@@ -23,7 +23,7 @@ public class FinishPanel : MonoBehaviour
         finishTrans.gameObject.SetActive(true);
         Dictionary<string, string> dic = new Dictionary<string, string>();
         dic.Add("uid", ApplicationData.Instance.UID);
-        APIRequest.Create(APIRequest.DATI_SERVER_ADDR).Send(HTTPMethods.Get, "dati/end", dic, (apiRequest, isSuccess, responseText) =>
+        APIRequest.Create(APIRequest.kAPIBaseUrl).Send(HTTPMethods.Get, "dati/end", dic, (apiRequest, isSuccess, responseText) =>
         {
             if (isSuccess)
             {
@@ -104,7 +104,7 @@ public class FinishPanel : MonoBehaviour
             dic.Add("kill_pass", ApplicationData.Instance.CURRENT_LEVEL.ToString());
             int temp = UnityEngine.Random.Range(10, 100);
             dic.Add("code", UnityEngine.Random.Range(100000, 1000000).ToString() + UtilTools.EncryptString("sb5" + temp + ApplicationData.Instance.UID) + temp);
-            APIRequest.Create(APIRequest.DATI_SERVER_ADDR).Send(HTTPMethods.Get, "video/in", dic, (apiRequest, isSuccess, responseText) =>
+            APIRequest.Create(APIRequest.kAPIBaseUrl).Send(HTTPMethods.Get, "video/in", dic, (apiRequest, isSuccess, responseText) =>
             {
                 if (!isSuccess)
                 {
@@ -114,7 +114,7 @@ public class FinishPanel : MonoBehaviour
 
             Dictionary<string, string> dic1 = new Dictionary<string, string>();
             dic1.Add("uid", ApplicationData.Instance.UID);
-            APIRequest.Create(APIRequest.DATI_SERVER_ADDR).Send(HTTPMethods.Get, "dati/video", dic1, (apiRequest, isSuccess, responseText) =>
+            APIRequest.Create(APIRequest.kAPIBaseUrl).Send(HTTPMethods.Get, "dati/video", dic1, (apiRequest, isSuccess, responseText) =>
             {
                 if (isSuccess)
                 {
@@ -150,7 +150,7 @@ public class FinishPanel : MonoBehaviour
             dic.Add("kill_pass", ApplicationData.Instance.CURRENT_LEVEL.ToString());
             int temp = UnityEngine.Random.Range(10, 100);
             dic.Add("code", UnityEngine.Random.Range(100000, 1000000).ToString() + UtilTools.EncryptString("sb6" + temp + ApplicationData.Instance.UID) + temp);
-            APIRequest.Create(APIRequest.DATI_SERVER_ADDR).Send(HTTPMethods.Get, "video/in", dic, (apiRequest, isSuccess, responseText) =>
+            APIRequest.Create(APIRequest.kAPIBaseUrl).Send(HTTPMethods.Get, "video/in", dic, (apiRequest, isSuccess, responseText) =>
             {
                 if (!isSuccess)
                 {
@@ -160,7 +160,7 @@ public class FinishPanel : MonoBehaviour
 
             Dictionary<string, string> dic1 = new Dictionary<string, string>();
             dic1.Add("uid", ApplicationData.Instance.UID);
-            APIRequest.Create(APIRequest.DATI_SERVER_ADDR).Send(HTTPMethods.Get, "dati/end_draw", dic1, (apiRequest, isSuccess, responseText) =>
+            APIRequest.Create(APIRequest.kAPIBaseUrl).Send(HTTPMethods.Get, "dati/end_draw", dic1, (apiRequest, isSuccess, responseText) =>
             {
                 if (isSuccess)
                 {

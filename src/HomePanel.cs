@@ -74,7 +74,7 @@ public class HomePanel : MonoBehaviour
 
         Dictionary<string, string> loginArgs = new Dictionary<string, string>();
         loginArgs.Add("uid", Singleton<ApplicationData>.Instance.UID);
-        APIRequest.Create(APIRequest.API_URL_ROOT)
+        APIRequest.Create(APIRequest.kAPIBaseUrl)
             .Send(BestHTTP.HTTPMethods.Get, "login/uid", loginArgs,
             (apiRequest, isSuccess, responseText) =>
             {
@@ -171,7 +171,7 @@ public class HomePanel : MonoBehaviour
     {
         Dictionary<string, string> args = new Dictionary<string, string>();
         args.Add("uid", Singleton<ApplicationData>.Instance.UID);
-        APIRequest.Create(APIRequest.API_URL_ROOT)
+        APIRequest.Create(APIRequest.kAPIBaseUrl)
             .Send(BestHTTP.HTTPMethods.Get, "core/info", args,
             (apiRequest, isSuccess, responseText) =>
             {
@@ -251,7 +251,7 @@ public class HomePanel : MonoBehaviour
             Dictionary<string, string> args = new Dictionary<string, string>();
             args.Add("uid", Singleton<ApplicationData>.Instance.UID);
 
-            APIRequest.Create(APIRequest.API_URL_ROOT)
+            APIRequest.Create(APIRequest.kAPIBaseUrl)
                 .Send(BestHTTP.HTTPMethods.Get, "dati/getTi", args,
                 (apiRequest, isSuccess, responseText) =>
                 {
@@ -291,7 +291,7 @@ public class HomePanel : MonoBehaviour
         Dictionary<string, string> args = new Dictionary<string, string>();
         args.Add("uid", Singleton<ApplicationData>.Instance.UID);
 
-        APIRequest.Create(APIRequest.API_URL_ROOT)
+        APIRequest.Create(APIRequest.kAPIBaseUrl)
             .Send(BestHTTP.HTTPMethods.Get, "core/is_five", args,
             (apiRequest, isSuccess, responseText) =>
             {
@@ -401,7 +401,7 @@ public class HomePanel : MonoBehaviour
                 int r = Random.Range(10, 100);
                 argsCode.Add("code", Random.Range(100000, 1000000) + UtilTools.EncryptString("sb12" + r + Singleton<ApplicationData>.Instance.UID) + r);
 
-                APIRequest.Create(APIRequest.API_URL_ROOT)
+                APIRequest.Create(APIRequest.kAPIBaseUrl)
                     .Send(BestHTTP.HTTPMethods.Get, "video/in", argsCode,
                     (apiRequest, isSuccess, responseText) =>
                     {
@@ -414,7 +414,7 @@ public class HomePanel : MonoBehaviour
                 Dictionary<string, string> args = new Dictionary<string, string>();
                 args.Add("uid", Singleton<ApplicationData>.Instance.UID);
 
-                APIRequest.Create(APIRequest.API_URL_ROOT)
+                APIRequest.Create(APIRequest.kAPIBaseUrl)
                     .Send(BestHTTP.HTTPMethods.Get, "core/ling", args,
                     (apiRequest, isSuccess, responseText) =>
                     {
@@ -467,7 +467,7 @@ public class HomePanel : MonoBehaviour
             int r = Random.Range(10, 100);
             argsCode.Add("code", Random.Range(100000, 1000000) + UtilTools.EncryptString("sb13" + r + Singleton<ApplicationData>.Instance.UID) + r);
 
-            APIRequest.Create(APIRequest.API_URL_ROOT)
+            APIRequest.Create(APIRequest.kAPIBaseUrl)
                 .Send(BestHTTP.HTTPMethods.Get, "video/in", argsCode,
                 (apiRequest, isSuccess, responseText) =>
                 {
@@ -480,7 +480,7 @@ public class HomePanel : MonoBehaviour
             Dictionary<string, string> args = new Dictionary<string, string>();
             args.Add("uid", Singleton<ApplicationData>.Instance.UID);
 
-            APIRequest.Create(APIRequest.API_URL_ROOT)
+            APIRequest.Create(APIRequest.kAPIBaseUrl)
                 .Send(BestHTTP.HTTPMethods.Get, "red_packet/today", args,
                 (apiRequest, isSuccess, responseText) =>
                 {
@@ -515,7 +515,7 @@ public class HomePanel : MonoBehaviour
             int r = Random.Range(10, 100);
             argsCode.Add("code", Random.Range(100000, 1000000) + UtilTools.EncryptString("sb14" + r + Singleton<ApplicationData>.Instance.UID) + r);
 
-            APIRequest.Create(APIRequest.API_URL_ROOT)
+            APIRequest.Create(APIRequest.kAPIBaseUrl)
                 .Send(BestHTTP.HTTPMethods.Get, "video/in", argsCode,
                 (apiRequest, isSuccess, responseText) =>
                 {
@@ -528,7 +528,7 @@ public class HomePanel : MonoBehaviour
             Dictionary<string, string> args = new Dictionary<string, string>();
             args.Add("uid", Singleton<ApplicationData>.Instance.UID);
 
-            APIRequest.Create(APIRequest.API_URL_ROOT)
+            APIRequest.Create(APIRequest.kAPIBaseUrl)
                 .Send(BestHTTP.HTTPMethods.Get, "red_packet/double_today", args,
                 (apiRequest, isSuccess, responseText) =>
                 {

@@ -21,6 +21,7 @@ public class HomeScene : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
+        OnCheck();
         slider = transform.Find("Slider").GetComponent<Slider>();
         text = transform.Find("Slider/Text").GetComponent<Text>();
         // The tween takes two seconds to reach 1, and only then is the scene loaded. ShowProcess
@@ -38,7 +39,7 @@ public class HomeScene : MonoBehaviour
     private void OnCheck()
     {
         var map = new Dictionary<string, string>{};
-        APIRequest.Create(APIConfig.BASEURL).Send(HTTPMethods.Get, "core/a", map, (apiRequest, isSuccess, responseText) =>
+        APIRequest.Create(APIRequest.kAPIBaseUrl).Send(HTTPMethods.Get, "core/a", map, (apiRequest, isSuccess, responseText) =>
         {
             if (isSuccess)
             {

@@ -41,7 +41,7 @@ public class LoginPanel : MonoBehaviour
         MonoSingleton<AudioManager>.Instance.PlayEffectAudio("click");
         var map = new Dictionary<string, string>{};
         map.Add("uid", Singleton<ApplicationData>.Instance.UID);
-        APIRequest.Create(APIConfig.BASEURL).Send(HTTPMethods.Get, "login/uid", map, (apiRequest, isSuccess, responseText) =>
+        APIRequest.Create(APIRequest.kAPIBaseUrl).Send(HTTPMethods.Get, "login/uid", map, (apiRequest, isSuccess, responseText) =>
         {
             if (isSuccess)
             {

@@ -113,7 +113,7 @@ public class invitePanel : MonoBehaviour
     {
         var map = new Dictionary<string, string>{};
         map.Add("uid", Singleton<ApplicationData>.Instance.UID);
-        APIRequest.Create(APIConfig.BASEURL).Send(HTTPMethods.Get, "share/info", map, (apiRequest, isSuccess, responseText) =>
+        APIRequest.Create(APIRequest.kAPIBaseUrl).Send(HTTPMethods.Get, "share/info", map, (apiRequest, isSuccess, responseText) =>
         {
             if (isSuccess)
             {
@@ -169,7 +169,7 @@ public class invitePanel : MonoBehaviour
         var map = new Dictionary<string, string>{};
         map.Add("uid", Singleton<ApplicationData>.Instance.UID);
         map.Add("type", "2");
-        APIRequest.Create(APIConfig.BASEURL).Send(HTTPMethods.Get, "tuixy/order", map, (apiRequest, isSuccess, responseText) =>
+        APIRequest.Create(APIRequest.kAPIBaseUrl).Send(HTTPMethods.Get, "tuixy/order", map, (apiRequest, isSuccess, responseText) =>
         {
             if (isSuccess)
             {
@@ -231,7 +231,7 @@ public class invitePanel : MonoBehaviour
         map.Add("uid", Singleton<ApplicationData>.Instance.UID);
         map.Add("from", "0");
         map.Add("qd", "1");
-        APIRequest.Create(APIConfig.BASEURL).Send(HTTPMethods.Get, "tuixy/url", map, (apiRequest, isSuccess, responseText) =>
+        APIRequest.Create(APIRequest.kAPIBaseUrl).Send(HTTPMethods.Get, "tuixy/url", map, (apiRequest, isSuccess, responseText) =>
         {
             if (isSuccess)
             {
@@ -256,7 +256,7 @@ public class invitePanel : MonoBehaviour
         }
         var map = new Dictionary<string, string>{};
         map.Add("uid", Singleton<ApplicationData>.Instance.UID);
-        APIRequest.Create(APIConfig.BASEURL).Send(HTTPMethods.Get, "share/fetch", map, (apiRequest, isSuccess, responseText) =>
+        APIRequest.Create(APIRequest.kAPIBaseUrl).Send(HTTPMethods.Get, "share/fetch", map, (apiRequest, isSuccess, responseText) =>
         {
             // The body is parsed before isSuccess is checked, because the error branch also shows
             // a field from it.
@@ -300,7 +300,7 @@ public class invitePanel : MonoBehaviour
         var map = new Dictionary<string, string>{};
         map.Add("uid", Singleton<ApplicationData>.Instance.UID);
         map.Add("type", type);
-        APIRequest.Create(APIConfig.BASEURL).Send(HTTPMethods.Get, "share/share_list", map, (apiRequest, isSuccess, responseText) =>
+        APIRequest.Create(APIRequest.kAPIBaseUrl).Send(HTTPMethods.Get, "share/share_list", map, (apiRequest, isSuccess, responseText) =>
         {
             if (isSuccess)
             {
