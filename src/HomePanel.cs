@@ -224,7 +224,7 @@ public class HomePanel : MonoBehaviour
                     }
                     if (userInfo["is_five"].AsInt == 0)
                     {
-                        tipsTrans.gameObject.SetActive(false);
+                        tipsTrans.gameObject.SetActive(true);
                     }
                     else
                     {
