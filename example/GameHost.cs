@@ -140,6 +140,11 @@ public static class GameHost
 		dialog.AddComponent<Image>().color = new Color(0, 0, 0, 0);
 		dialog.AddComponent<DialogPanel>();
 
+		// Parts of the panels that the scripts show when needed start hidden, as in the scene.
+		foreach (string path in new[] { "game/passBag", "game/passBag1", "game/lose", "game/leiji", "game/continue", "game/finish",
+			"practiceGamePanel/continue", "invitePanel/rule", "invitePanel/team", "invitePanel/record",
+			"everyDayRedBagPanel/firstBag", "everyDayRedBagPanel/four", "home/firstBag" })
+			canvas.transform.Find(path).gameObject.SetActive(false);
 		canvas.SetActive(true);
 	}
 

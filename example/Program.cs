@@ -34,6 +34,7 @@ public static class Program
 						Console.WriteLine(shown);
 					break;
 				case "quit":
+					PlayerPrefs.Save();
 					GameHost.Stop();
 					return;
 				case "":
@@ -43,6 +44,7 @@ public static class Program
 					break;
 			}
 		}
+		PlayerPrefs.Save();
 		GameHost.Stop();
 	}
 }

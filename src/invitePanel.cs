@@ -249,7 +249,7 @@ public class invitePanel : MonoBehaviour
     {
         MonoSingleton<AudioManager>.Instance.PlayEffectAudio("click");
         // Amounts of exactly 0.3 are also refused. Withdrawal needs more than 0.3.
-        if(count <= 0.3)
+        if(count <= 0.3f)
         {
             MonoSingleton<DialogPanel>.Instance.showDialog("满0.3元可提现，秒到账");
             return;
