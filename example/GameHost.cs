@@ -116,7 +116,7 @@ public static class GameHost
 		sign.closeBtn = Child(signObj, "close").AddComponent<Button>();
 		sign.doubleBtn = Child(signObj, "doubleBtn").AddComponent<Button>();
 		sign.btn = Child(signObj, "Button").AddComponent<Button>();
-		sign.statusSprite = Sprites("dayPast", "dayToday", "day7Past", "day7Today");
+		sign.statusSprite = Sprites("day", "dayToday", "day7", "day7Today");
 		sign.btnSprite = Sprites("doubleBtn", "doubleDoneBtn");
 		sign.rewardSprite = Sprites("rewardClosed", "rewardOpen");
 

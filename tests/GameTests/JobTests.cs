@@ -151,6 +151,12 @@ public class JobTests : GameTest
 		Assert.Equal("奖励已领取!", Toast);
 		Assert.Equal("finishDoneBtn", SpriteOf("Canvas/finish/1/4"));
 		Assert.Equal(1, Requested("dati/end_draw"));
+		Click("Canvas/finish/1/5");
+		RunUntil(() => Logged("[Android] WeChat share http://127.0.0.1:" + Server.Port + "/az_baiwandati/invite?uid=100001&from=0&qd=1 | 百万答题"));
+		int hidden = Count("[Android] banner hidden");
+		Click("Canvas/finish/0");
+		Assert.False(Shown("Canvas/finish"));
+		Assert.Equal(hidden + 1, Count("[Android] banner hidden"));
 	}
 
 	[Fact]

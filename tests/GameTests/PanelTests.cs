@@ -230,23 +230,6 @@ public class PanelTests : GameTest
 	}
 
 	[Fact]
-	public void FinishPanel_ShareAndClose()
-	{
-		ToHome(DataFile(d => d["questions"] = new JsonArray(d["questions"][0].DeepClone())));
-		Click("Canvas/home/answerBtn");
-		Answer(1, true);
-		Click("Canvas/game/back");
-		Click("Canvas/home/answerBtn");
-		RunUntil(() => TextOf("Canvas/finish/1/2") is string t && t != "");
-		Click("Canvas/finish/1/5");
-		RunUntil(() => Logged("[Android] WeChat share http://127.0.0.1:" + Server.Port + "/az_baiwandati/invite?uid=100001&from=0&qd=1 | 百万答题"));
-		int hidden = Count("[Android] banner hidden");
-		Click("Canvas/finish/0");
-		Assert.False(Shown("Canvas/finish"));
-		Assert.Equal(hidden + 1, Count("[Android] banner hidden"));
-	}
-
-	[Fact]
 	public void Toast_ASecondOneWhileShowingIsDropped_OneAfterTheFadeShows()
 	{
 		ToLogin();
