@@ -56,18 +56,10 @@ namespace UnityEngine
 			return name;
 		}
 
+		/// <summary>A copy of a GameObject (a prefab here) under the parent.</summary>
 		public static T Instantiate<T>(T original, Transform parent) where T : Object
 		{
-			GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-			GameObject copy = source.Clone(parent);
-			if (original is GameObject)
-				return copy as T;
-			return copy.GetComponent(original.GetType()) as T;
-		}
-
-		public static T Instantiate<T>(T original) where T : Object
-		{
-			return Instantiate(original, null);
+			return (original as GameObject).Clone(parent) as T;
 		}
 
 		/// <summary>Takes effect at the end of the frame, as in Unity.</summary>
@@ -106,10 +98,6 @@ namespace UnityEngine
 		internal bool dontDestroyOnLoad;
 		internal bool isAsset;
 		private readonly Transform _transform;
-
-		public GameObject() : this("New Game Object")
-		{
-		}
 
 		public GameObject(string name) : this(name, false)
 		{

@@ -118,7 +118,7 @@ public abstract class GameTest : IDisposable
 	/// <summary>The default data file, edited, in a temp file.</summary>
 	protected static string DataFile(Action<JsonNode> edit)
 	{
-		JsonNode data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
+		JsonNode data = Default.DeepClone();
 		edit(data);
 		string path = Path.Combine(Home, Guid.NewGuid() + ".json");
 		File.WriteAllText(path, data.ToJsonString());
