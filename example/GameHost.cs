@@ -24,6 +24,7 @@ public static class GameHost
 		Server = new server::GameServer.Server(dataFile);
 		Server.Start(0);
 		APIRequest.kAPIBaseUrl = Server.BaseUrl;
+		APIRequest.resetNativeHeaders();
 		com.unity3d.player.UnityPlayer.currentActivity = new com.unity3d.player.GameActivity();
 		if (!hooked)
 		{
@@ -145,6 +146,10 @@ public static class GameHost
 			"practiceGamePanel/continue", "invitePanel/rule", "invitePanel/team", "invitePanel/record",
 			"everyDayRedBagPanel/firstBag", "everyDayRedBagPanel/four", "home/firstBag" })
 			canvas.transform.Find(path).gameObject.SetActive(false);
+		// The four bags are children 2-5 of "four" (EveryDayRedBagPanel renames them "1".."4"): two others come first.
+		GameObject four = canvas.transform.Find("everyDayRedBagPanel/four").gameObject;
+		Child(four, "bg");
+		Child(four, "title");
 		canvas.SetActive(true);
 	}
 

@@ -8,6 +8,8 @@ public static class NativeHelper
 {
 	private static void CallActivity(string methodName, params object[] args)
 	{
+		// The activity answers through UnitySendMessage("NativeHelperCallBack", ...): its object must exist.
+		_ = MonoSingleton<NativeHelperCallBack>.Instance;
 		using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 		{
 			AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");

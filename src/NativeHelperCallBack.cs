@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using SimpleJSON;
+using UnityEngine;
 
 /// <summary>
 /// Receives the activity's answers, sent by UnitySendMessage("NativeHelperCallBack", method, msg).
@@ -23,5 +26,16 @@ public class NativeHelperCallBack : MonoSingleton<NativeHelperCallBack>
 		onWechatLoginAction = null;
 		if (action != null)
 			action();
+	}
+
+	/// <summary>The activity's request headers (a JSON object as text), sent after OnReportDeviceInfo.</summary>
+	public void OnReportDeviceInfo(string msg)
+	{
+		JSONNode headers = JSON.Parse(msg);
+		Dictionary<string, string> dict = new Dictionary<string, string>();
+		foreach (string key in headers.Keys)
+			dict[key] = headers[key];
+		APIRequest.nativeHeadersDict = dict;
+		Debug.Log("nativeHeaders " + msg);
 	}
 }

@@ -1,7 +1,7 @@
 // Stand-in for the Android side of the game (Unity's com.unity3d.player.UnityPlayer and the game's
 // activity with its ad SDK and WeChat SDK), written for this project. Ads and WeChat are not rebuilt:
-// a reward or full-screen video "closes" and a WeChat login succeeds on a later frame, and the rest
-// is logged.
+// a reward or full-screen video "closes", a WeChat login succeeds and the device info report answers
+// with the device's request headers on a later frame, and the rest is logged.
 using System.Threading;
 using UnityEngine;
 
@@ -70,6 +70,8 @@ namespace com.unity3d.player
 		public void OnReportDeviceInfo()
 		{
 			Log("device info reported");
+			UnityPlayer.UnitySendMessage("NativeHelperCallBack", "OnReportDeviceInfo",
+				"{\"os\":\"android\",\"version\":\"3.0.1\",\"channel\":\"standin\",\"User-Agent\":\"StandinDevice/1.0\"}");
 		}
 
 		public void OnGetDeviceInfo()

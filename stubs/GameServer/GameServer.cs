@@ -7,7 +7,7 @@
 //   json = {"code":200|400,"message":...,"data":...}. Money: yuan, 2 decimals; coins (tcash) = cash x 10000.
 // - login/uid: an empty or unknown uid gets a new one (100001, 100002, ...); a known one is kept.
 //   Every other path except core/a with a uid login/uid never gave: {"error":40001,"msg":...}.
-// - core/a: a=1 b=2; a=0 while Review is on.
+// - core/a: a=1 b=2; a=0 while Review is on (off unless the data file has "review": true).
 // - Day counters (reset on a new calendar day): 3 doubles (shared by r_double, double, five_double),
 //   3 timed rewards, today's red bag, the four bags.
 // - core/info: nickname "玩家"+uid; five_count 5, five_curr = right answers up to 5, task_tx once it is 5;
@@ -112,6 +112,7 @@ namespace GameServer
 		public Server(string dataFile = null)
 		{
 			data = JsonNode.Parse(File.ReadAllText(dataFile ?? Path.Combine(AppContext.BaseDirectory, "data.json")));
+			Review = data["review"]?.GetValue<bool>() == true;
 		}
 
 		/// <summary>Port 0 takes a free loopback port.</summary>

@@ -1,5 +1,7 @@
 // A small replacement of SimpleJSON over System.Text.Json.Nodes, written for this project: only what the game's scripts use.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Globalization;
 using System.Text.Encodings.Web;
 using System.Text.Json;
@@ -84,6 +86,9 @@ namespace SimpleJSON
                 return Missing;
             }
         }
+
+        /// <summary>An object's keys in order; none otherwise.</summary>
+        public IEnumerable<string> Keys => node is JsonObject obj ? obj.Select(p => p.Key).ToList() : new List<string>();
 
         /// <summary>Size of an array or object; 0 otherwise.</summary>
         public int Count

@@ -228,19 +228,13 @@ public class RequestTests : GameTest
 		Assert.StartsWith("GET /x?code=", plain);
 		Assert.Contains("\r\nos: andriod\r\n", plain);
 		Assert.Contains("\r\nversion: 301\r\n", plain);
-		Dictionary<string, string> was = APIRequest.nativeHeadersDict;
-		try
-		{
-			APIRequest.nativeHeadersDict = new Dictionary<string, string> { { "User-Agent", "fake" }, { "channel", "c1" } };
-			string native = Sent(cb => APIRequest.Create().Send(HTTPMethods.Get, capture.Url, Args, cb));
-			Assert.Contains("\r\nchannel: c1\r\n", native);
-			Assert.DoesNotContain("os:", native);
-			Assert.DoesNotContain("fake", native);
-		}
-		finally
-		{
-			APIRequest.nativeHeadersDict = was;
-		}
+		ToHome();
+		RunUntil(() => APIRequest.nativeHeadersDict != null);
+		string native = Sent(cb => APIRequest.Create().Send(HTTPMethods.Get, capture.Url, Args, cb));
+		Assert.Contains("\r\nos: android\r\n", native);
+		Assert.Contains("\r\nversion: 3.0.1\r\n", native);
+		Assert.Contains("\r\nchannel: standin\r\n", native);
+		Assert.DoesNotContain("StandinDevice", native);
 
 		string raw = Sent(cb => APIRequest.Create().SendRawData(capture.Url, "{\"k\":\"中\"}", cb));
 		Assert.StartsWith("POST /x ", raw);
