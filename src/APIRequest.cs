@@ -278,10 +278,12 @@ public class APIRequest
 		{
 			responseText = request.State.ToString();
 		}
-		// An empty text means no callback at all, e.g. a successful response with an empty body,
-		// so a caller can wait forever.
+		// An empty text, e.g. a successful response with an empty body, reaches the callback as it
+		// is, without decoding.
 		if (string.IsNullOrEmpty(responseText))
 		{
+			if (onResponseCallback != null)
+				onResponseCallback(this, isSuccess, responseText);
 			return;
 		}
 		responseText = HttpUtility.UrlDecode(responseText);
@@ -319,8 +321,8 @@ public class APIRequest
 	}
 
 	/// <summary>
-	/// -1 marks a length not yet known; it is set from the first streamed response header and never
-	/// reset.
+	/// -1 marks a length not yet known; it is set from the first streamed response header and reset
+	/// by each DownloadFile.
 	/// </summary>
 	int downloadContentLength = -1;
 	public void RequestContentSize(string url, MonoBehaviour mono, APIResponseCallback callback)
@@ -360,11 +362,13 @@ public class APIRequest
 	string downloadSavePath;
 	/// <summary>
 	/// Fragments are appended to savePath, so any earlier partial file would be extended; an
-	/// existing .tmp file is deleted first for that reason.
+	/// existing .tmp file, or with forceDownload any existing file, is deleted first for that reason.
 	/// </summary>
 	public void DownloadFile(string url, string savePath, APIDownloadProgressCallback progressCallback, APIDownloadCompleteCallback completeCallback, bool forceDownload = false)
 	{
 		downloadSavePath = savePath;
+		donwloadedLength = 0;
+		downloadContentLength = -1;
 		onDownloadProgressCallback = progressCallback;
 		onDownloadCompleteCallback = completeCallback;
 		if (!url.StartsWith("http"))
@@ -393,9 +397,13 @@ public class APIRequest
 			else if(savePath.EndsWith(".tmp") && File.Exists(savePath.Replace(".tmp", "")))
 			{
 				if (onDownloadCompleteCallback != null)
-					onDownloadCompleteCallback(this, true, 200, savePath);
+					onDownloadCompleteCallback(this, true, 200, savePath.Replace(".tmp", ""));
 				return;
 			}
+		}
+		else if (File.Exists(savePath))
+		{
+			File.Delete(savePath);
 		}
 		request = new HTTPRequest(new Uri(url), OnDownloadingCallback);
 		request.UseStreaming = true;
@@ -432,7 +440,7 @@ public class APIRequest
 		}
 		else if (request.State == HTTPRequestStates.Finished)
 		{
-			// A finished but unsuccessful response reports neither progress nor completion.
+			// A finished but unsuccessful response reports a failed completion with its status code.
 			if (response.IsSuccess)
 			{
 				ProcessFragments(response.GetStreamedFragments());
@@ -450,6 +458,11 @@ public class APIRequest
 					if (onDownloadCompleteCallback != null)
 						onDownloadCompleteCallback(this, false, response.StatusCode, "Finished but Is not StreamingFinished");
 				}
+			}
+			else
+			{
+				if (onDownloadCompleteCallback != null)
+					onDownloadCompleteCallback(this, false, response.StatusCode, "Finished but Is not Success");
 			}
 		}
 		else

@@ -912,6 +912,8 @@ public class GamePanel : MonoBehaviour
                 finishTrans.GetChild(1).GetChild(4).GetComponent<Button>().onClick.RemoveAllListeners();
                 if ((int)jsonData["video"] > 0)
                 {
+                    finishTrans.GetChild(1).GetChild(4).GetComponent<Image>().sprite = finishBtnSpr[0];
+                    finishTrans.GetChild(1).GetChild(4).GetComponent<Button>().enabled = true;
                     finishTrans.GetChild(1).GetChild(4).GetComponent<Button>().onClick.AddListener(OnClickFinishSeeVideo);
                 }
                 else
@@ -934,11 +936,13 @@ public class GamePanel : MonoBehaviour
                 Debug.LogError("APIRquest Error");
             }
         });
+        finishTrans.GetChild(0).GetComponent<Button>().onClick.RemoveAllListeners();
         finishTrans.GetChild(0).GetComponent<Button>().onClick.AddListener(() =>
         {
             finishTrans.gameObject.SetActive(false);
             OnClickBackBtn();
         });
+        finishTrans.GetChild(1).GetChild(5).GetComponent<Button>().onClick.RemoveAllListeners();
         finishTrans.GetChild(1).GetChild(5).GetComponent<Button>().onClick.AddListener(OnClickShare);
     }
 

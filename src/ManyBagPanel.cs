@@ -109,6 +109,7 @@ public class ManyBagPanel : MonoBehaviour
 
                             bagTrans.GetChild(i).GetChild(2).GetComponent<Button>().enabled = true;
                             int index = i;
+                            bagTrans.GetChild(i).GetChild(2).GetComponent<Button>().onClick.RemoveAllListeners();
                             bagTrans.GetChild(i).GetChild(2).GetComponent<Button>().onClick.AddListener(() => { OnClickDouble(index); });
 
                             if (json["task"][i]["double_num"].AsInt == 0)

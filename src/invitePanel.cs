@@ -160,8 +160,9 @@ public class invitePanel : MonoBehaviour
     void OnClickRecord()
     {
         MonoSingleton<AudioManager>.Instance.PlayEffectAudio("click");
-        // Old rows are destroyed before the request. Destroy takes effect at frame end, so
-        // counting up over childCount stays valid.
+        // Old rows are destroyed before the request, and again when a reply lands, so a second
+        // tap's reply leaves only its own rows. Destroy takes effect at frame end, so counting up
+        // over childCount stays valid.
         for(int i = 0;i < contentTrans.childCount;i++)
         {
             Destroy(contentTrans.GetChild(i).gameObject);
@@ -175,6 +176,10 @@ public class invitePanel : MonoBehaviour
             {
                 var jsonNode = JSON.Parse(responseText);
                 var dataJsonNode = jsonNode["data"];
+                for(int i = 0;i < contentTrans.childCount;i++)
+                {
+                    Destroy(contentTrans.GetChild(i).gameObject);
+                }
                 // The record panel opens only on success. On failure the list stays hidden and
                 // empty.
                 recordObj.SetActive(true);
@@ -306,6 +311,11 @@ public class invitePanel : MonoBehaviour
             {
                 var jsonNode = JSON.Parse(responseText);
                 var dataJsonNode = jsonNode["data"];
+                // Rows of an earlier reply are destroyed, so quick taps leave only this tier's rows.
+                for(int i = 0;i < teamContentTrans.childCount;i++)
+                {
+                    Destroy(teamContentTrans.GetChild(i).gameObject);
+                }
                 // An empty tier shows one placeholder text in place of rows.
                 if(dataJsonNode.Count == 0)
                 {

@@ -149,7 +149,7 @@ public class PanelTests : GameTest
 	}
 
 	[Fact]
-	public void ManyBags_ProgressToTheReachedBag_DoubleTwiceThenDone_KeptOnReopen()
+	public void ManyBags_ProgressToTheReachedBag_ReopenedThenDoubleTwiceThenDone_KeptOnReopen()
 	{
 		ToHome();
 		Click("Canvas/home/answerBtn");
@@ -161,7 +161,12 @@ public class PanelTests : GameTest
 		Assert.True(Shown(Many + "Slider/pointTrans/1/0"));
 		Click(Many + "bagTrans/0");
 		RunUntil(() => TextOf(Many + "bagTrans/0/2/1") == "+0.1");
+		Click(Many + "back");
+		Click("Canvas/home/manybagBtn");
+		RunUntil(() => Replies("ad_task/init") == 2);
+		int videos = Count("reward video shown");
 		Click(Many + "bagTrans/0/2");
+		Assert.Equal(videos + 1, Count("reward video shown"));
 		RunUntil(() => TextOf(Many + "bagTrans/0/2/1") == "+1");
 		Assert.Equal("再翻倍", TextOf(Many + "bagTrans/0/2/2"));
 		Click(Many + "bagTrans/0/2");
@@ -171,7 +176,7 @@ public class PanelTests : GameTest
 		Assert.Equal(2, Requested("video/in?uid=100001&type=16&"));
 		Click(Many + "back");
 		Click("Canvas/home/manybagBtn");
-		RunUntil(() => Replies("ad_task/init") == 2);
+		RunUntil(() => Replies("ad_task/init") == 3);
 		Assert.Equal("已领取", TextOf(Many + "bagTrans/0/2/2"));
 		Assert.Equal(Many + "bagTrans/0 is not enabled", GameHost.Click(Many + "bagTrans/0"));
 	}

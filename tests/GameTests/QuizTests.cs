@@ -194,7 +194,7 @@ public class QuizTests : GameTest
 	}
 
 	[Fact]
-	public void LevelFinish_ShareVideosThenClaim_BackHome()
+	public void LevelFinish_ShareVideosThenClaim_BackHome_NextLevelFinishesTheSameWay()
 	{
 		ToHome(DataFile(d => d["questions"] = new JsonArray(d["questions"][0].DeepClone())));
 		Click("Canvas/home/answerBtn");
@@ -215,5 +215,22 @@ public class QuizTests : GameTest
 		Assert.False(Shown("Canvas/game"));
 		Assert.Equal(1, Requested("dati/end_draw"));
 		Assert.Equal(1, Requested("video/in?uid=100001&type=6&"));
+
+		foreach ((string field, object value) in new (string, object)[] { ("Done", 0), ("Right", 0), ("EndVideos", 3), ("EndGot", false) })
+			SetServerUser(field, value);
+		int questions = Replies("dati/getTi");
+		Click("Canvas/home/answerBtn");
+		RunUntil(() => Replies("dati/getTi") == questions + 2);
+		Answer(1, true);
+		RunUntil(() => Shown("Canvas/game/passBag1"));
+		Click("Canvas/game/passBag1/0");
+		RunUntil(() => TextOf("Canvas/game/finish/1/3") == "看3条视频领最高100现金 <color=#F03838FF>(已看0条)</color>");
+		Click("Canvas/game/finish/1/5");
+		RunUntil(() => Count("[Android] WeChat share") >= 2);
+		PlayerLoop.Run(0.3);
+		Assert.Equal(2, Count("[Android] WeChat share"));
+		Assert.Equal("finishGetBtn", SpriteOf("Canvas/game/finish/1/4"));
+		Click("Canvas/game/finish/1/4");
+		RunUntil(() => TextOf("Canvas/game/finish/1/3") == "看3条视频领最高100现金 <color=#F03838FF>(已看1条)</color>");
 	}
 }

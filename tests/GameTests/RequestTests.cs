@@ -134,17 +134,17 @@ public class RequestTests : GameTest
 	}
 
 	[Fact]
-	public void Download_ProgressReachesOne_TmpRules_AndContentSize()
+	public void Download_ProgressReachesOne_TmpForceAndErrorRules_ContentSize_EmptyReply()
 	{
 		GameHost.Start();
 		string url = "http://127.0.0.1:" + Server.Port + "/avatar/3.png";
 		string dir = Directory.CreateDirectory(Path.Combine(Home, Guid.NewGuid().ToString())).FullName;
 		List<float> progress = new List<float>();
 		(bool, int, string)? done = null;
-		void Download(string file)
+		void Download(string file, bool force = false, string from = null)
 		{
 			done = null;
-			APIRequest.Create().DownloadFile(url, Path.Combine(dir, file), (r, p) => progress.Add(p), (r, ok, code, path) => done = (ok, code, path));
+			APIRequest.Create().DownloadFile(from ?? url, Path.Combine(dir, file), (r, p) => progress.Add(p), (r, ok, code, path) => done = (ok, code, path), force);
 		}
 
 		Download("a.png.tmp");
@@ -159,7 +159,7 @@ public class RequestTests : GameTest
 		Assert.Equal((true, 200, Path.Combine(dir, "b.png")), done);
 		Assert.Equal("old", File.ReadAllText(Path.Combine(dir, "b.png")));
 		Download("b.png.tmp");
-		Assert.Equal((true, 200, Path.Combine(dir, "b.png.tmp")), done);
+		Assert.Equal((true, 200, Path.Combine(dir, "b.png")), done);
 		Assert.Equal(1, Requested("avatar/3.png"));
 
 		File.WriteAllText(Path.Combine(dir, "c.png.tmp"), "junk");
@@ -167,6 +167,12 @@ public class RequestTests : GameTest
 		Assert.Null(done);
 		RunUntil(() => done != null);
 		Assert.Equal(png, File.ReadAllBytes(Path.Combine(dir, "c.png.tmp")));
+		Download("b.png", true);
+		RunUntil(() => done != null);
+		Assert.Equal(png, File.ReadAllBytes(Path.Combine(dir, "b.png")));
+		Download("d.png.tmp", false, url.Replace("avatar", "none"));
+		RunUntil(() => done != null);
+		Assert.Equal((false, 404), (done.Value.Item1, done.Value.Item2));
 
 		string size = null;
 		bool sizeOk = false;
@@ -178,6 +184,10 @@ public class RequestTests : GameTest
 		RunUntil(() => size != null);
 		Assert.True(sizeOk);
 		Assert.Equal(png.Length.ToString(), size);
+		string empty = null;
+		APIRequest.Create().Send(HTTPMethods.Head, url, null, (r, ok, t) => empty = ok ? t : "failed");
+		RunUntil(() => empty != null);
+		Assert.Equal("", empty);
 	}
 
 	[Fact]
