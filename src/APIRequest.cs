@@ -25,7 +25,7 @@ public class APIRequest
 	public const HTTPMethods kHttpMethodPOST = HTTPMethods.Post;
 	public const HTTPMethods kHttpMethodHEAD = HTTPMethods.Head;
 	public const HTTPMethods kHttpMethodGET = HTTPMethods.Get;
-	public const HTTPMethods kHttpMethodPath = HTTPMethods.Patch;
+	public const HTTPMethods kHttpMethodPATCH = HTTPMethods.Patch;
 
 	public delegate void APIResponseCallback(APIRequest apiRequest, bool isSuccess, string responseText);
 	private APIResponseCallback onResponseCallback;
@@ -65,7 +65,7 @@ public class APIRequest
 	/// The persisted flag is read only when a test url was stored earlier, and never turns
 	/// bUseTestServer off once it is already true.
 	/// </summary>
-	public static void intTestUrlConfig()
+	public static void initTestUrlConfig()
 	{
         if (APIRequest.bUseTestServer)
             return;
@@ -367,7 +367,7 @@ public class APIRequest
 	public void DownloadFile(string url, string savePath, APIDownloadProgressCallback progressCallback, APIDownloadCompleteCallback completeCallback, bool forceDownload = false)
 	{
 		downloadSavePath = savePath;
-		donwloadedLength = 0;
+		downloadedLength = 0;
 		downloadContentLength = -1;
 		onDownloadProgressCallback = progressCallback;
 		onDownloadCompleteCallback = completeCallback;
@@ -415,7 +415,7 @@ public class APIRequest
 		request.Send();
 	}
 
-	int donwloadedLength = 0;
+	int downloadedLength = 0;
 	float downloadProgress;
 
 	void OnDownloadingCallback(HTTPRequest request, HTTPResponse response)
@@ -434,7 +434,7 @@ public class APIRequest
 			ProcessFragments(response.GetStreamedFragments());
 			// Progress is bytes written divided by Content-Length, e.g. 262144 / 1048576 = 0.25;
 			// when the header is missing the divisor stays -1 and the value is negative.
-			downloadProgress = (float)donwloadedLength / (float)downloadContentLength;
+			downloadProgress = (float)downloadedLength / (float)downloadContentLength;
 			if (onDownloadProgressCallback != null)
 				onDownloadProgressCallback(this, downloadProgress);
 		}
@@ -449,7 +449,7 @@ public class APIRequest
 					if (onDownloadProgressCallback != null)
 						onDownloadProgressCallback(this, 1f);
 
-					Debug.LogFormat("Download Complete [{0}] {1} to {2} , data = {3} bytes", response.StatusCode, request.Uri.AbsoluteUri, downloadSavePath, donwloadedLength);
+					Debug.LogFormat("Download Complete [{0}] {1} to {2} , data = {3} bytes", response.StatusCode, request.Uri.AbsoluteUri, downloadSavePath, downloadedLength);
 					if (onDownloadCompleteCallback != null)
 						onDownloadCompleteCallback(this, true, response.StatusCode, downloadSavePath);
 				}
@@ -490,7 +490,7 @@ public class APIRequest
 				for (int i = 0; i < fragments.Count; ++i)
 				{
 					fs.Write(fragments[i], 0, fragments[i].Length);
-					donwloadedLength += fragments[i].Length;
+					downloadedLength += fragments[i].Length;
 				}
 			}
 		}

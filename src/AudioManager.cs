@@ -56,7 +56,7 @@ public class AudioManager : MonoSingleton<AudioManager>
 	/// <summary>
 	/// Called every frame of the last seconds, so a countdown already playing goes on.
 	/// </summary>
-	public void PlaytimeAudio(string audioName)
+	public void PlayTimeAudio(string audioName)
 	{
 		if (timeSource.isPlaying)
 			return;
@@ -64,7 +64,7 @@ public class AudioManager : MonoSingleton<AudioManager>
 		timeSource.Play();
 	}
 
-	public void StoptimeAudio()
+	public void StopTimeAudio()
 	{
 		timeSource.Stop();
 	}
@@ -74,7 +74,7 @@ public class AudioManager : MonoSingleton<AudioManager>
 		effectSource.PlayOneShot(GetClip(audioName));
 	}
 
-	public void SetBgVolum(float volume)
+	public void SetBgVolume(float volume)
 	{
 		bgSource.volume = volume;
 	}

@@ -235,7 +235,7 @@ public class EveryDayRedBagPanel : MonoBehaviour
         NativeHelper.OnShowInsertVideo();
         if (HomePanel.Instance.isVoicePlay)
         {
-            MonoSingleton<AudioManager>.Instance.SetBgVolum(1f);
+            MonoSingleton<AudioManager>.Instance.SetBgVolume(1f);
         }
         MonoSingleton<EventManager>.Instance.Send("RefreshInfo");
     }

@@ -97,16 +97,16 @@ public class GamePanel : MonoBehaviour
         {
             time = 0;
             OnAnswerWrong(rightNum - 1, true);
-            MonoSingleton<AudioManager>.Instance.StoptimeAudio();
+            MonoSingleton<AudioManager>.Instance.StopTimeAudio();
         }
         else if (time < 20)
         {
             if (hasFinished)
             {
-                MonoSingleton<AudioManager>.Instance.StoptimeAudio();
+                MonoSingleton<AudioManager>.Instance.StopTimeAudio();
                 return;
             }
-            MonoSingleton<AudioManager>.Instance.PlaytimeAudio("time");
+            MonoSingleton<AudioManager>.Instance.PlayTimeAudio("time");
         }
     }
 
@@ -188,12 +188,12 @@ public class GamePanel : MonoBehaviour
     {
         MonoSingleton<AudioManager>.Instance.PlayEffectAudio("click");
         NativeHelper.OnShowBanner(false);
-        MonoSingleton<AudioManager>.Instance.StoptimeAudio();
+        MonoSingleton<AudioManager>.Instance.StopTimeAudio();
         gameObject.SetActive(false);
         MonoSingleton<AudioManager>.Instance.PlayGameAudio("");
         if (HomePanel.Instance.isVoicePlay)
         {
-            MonoSingleton<AudioManager>.Instance.SetBgVolum(1f);
+            MonoSingleton<AudioManager>.Instance.SetBgVolume(1f);
         }
 
         MonoSingleton<EventManager>.Instance.Send("RefreshInfo");

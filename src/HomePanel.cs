@@ -23,7 +23,7 @@ public class HomePanel : MonoBehaviour
     private Button manybagBtn;
     private Button getBtn;
     private Button manBtn;
-    private Button getDevicInfoBtn;
+    private Button getDeviceInfoBtn;
     private Button bagBtn;
 
     private Text countText;
@@ -57,7 +57,7 @@ public class HomePanel : MonoBehaviour
         manybagBtn = transform.Find("manybagBtn").GetComponent<Button>();
         getBtn = transform.Find("getBtn").GetComponent<Button>();
         manBtn = transform.Find("man").GetComponent<Button>();
-        getDevicInfoBtn = transform.Find("Button").GetComponent<Button>();
+        getDeviceInfoBtn = transform.Find("Button").GetComponent<Button>();
 
         slider = transform.Find("tips/Slider").GetComponent<Slider>();
         tipsText = transform.Find("tips/tips").GetComponent<Text>();
@@ -112,7 +112,7 @@ public class HomePanel : MonoBehaviour
         manybagBtn.onClick.AddListener(OnClickManyBagBtn);
         getBtn.onClick.AddListener(OnClickGetBtn);
         manBtn.onClick.AddListener(OnClickInviteBtn);
-        getDevicInfoBtn.onClick.AddListener(ClickGetDevicInfoBtn);
+        getDeviceInfoBtn.onClick.AddListener(ClickGetDeviceInfoBtn);
         bagBtn.onClick.AddListener(OnClickBag);
         activeBtn.onClick.AddListener(OnClickActiveBtn);
         activeBtn.transform.GetChild(0).DOScale(1.1f, 0.5f).SetLoops(-1, LoopType.Restart);
@@ -269,7 +269,7 @@ public class HomePanel : MonoBehaviour
                             return;
                         }
                         transform.parent.Find("game").gameObject.SetActive(true);
-                        MonoSingleton<AudioManager>.Instance.SetBgVolum(0);
+                        MonoSingleton<AudioManager>.Instance.SetBgVolume(0);
                     }
                     else
                     {
@@ -307,7 +307,7 @@ public class HomePanel : MonoBehaviour
         MonoSingleton<AudioManager>.Instance.PlayEffectAudio("click");
         gameObject.SetActive(false);
         transform.parent.Find("practicePanel").gameObject.SetActive(true);
-        MonoSingleton<AudioManager>.Instance.SetBgVolum(0);
+        MonoSingleton<AudioManager>.Instance.SetBgVolume(0);
     }
 
     private void OnClickVoiceBtn()
@@ -331,21 +331,21 @@ public class HomePanel : MonoBehaviour
         MonoSingleton<AudioManager>.Instance.PlayEffectAudio("click");
         transform.parent.Find("tixianPanel").gameObject.SetActive(true);
         NativeHelper.OnShowInsertVideo();
-        MonoSingleton<AudioManager>.Instance.SetBgVolum(0);
+        MonoSingleton<AudioManager>.Instance.SetBgVolume(0);
     }
 
     private void OnClickEveryDayRedBagBtn()
     {
         MonoSingleton<AudioManager>.Instance.PlayEffectAudio("click");
         transform.parent.Find("everyDayRedBagPanel").gameObject.SetActive(true);
-        MonoSingleton<AudioManager>.Instance.SetBgVolum(0);
+        MonoSingleton<AudioManager>.Instance.SetBgVolume(0);
     }
 
     private void OnClickSignBtn()
     {
         MonoSingleton<AudioManager>.Instance.PlayEffectAudio("click");
         transform.parent.Find("signPanel").gameObject.SetActive(true);
-        MonoSingleton<AudioManager>.Instance.SetBgVolum(0);
+        MonoSingleton<AudioManager>.Instance.SetBgVolume(0);
     }
 
     private void OnClickTenBtn()
@@ -353,7 +353,7 @@ public class HomePanel : MonoBehaviour
         MonoSingleton<AudioManager>.Instance.PlayEffectAudio("click");
         transform.parent.Find("tenRedBagPanel").gameObject.SetActive(true);
         NativeHelper.OnShowInsertVideo();
-        MonoSingleton<AudioManager>.Instance.SetBgVolum(0);
+        MonoSingleton<AudioManager>.Instance.SetBgVolume(0);
     }
 
     private void OnClickInviteBtn()
@@ -363,7 +363,7 @@ public class HomePanel : MonoBehaviour
         MonoSingleton<AudioManager>.Instance.PlayEffectAudio("click");
         transform.parent.Find("invitePanel").gameObject.SetActive(true);
         NativeHelper.OnShowInsertVideo();
-        MonoSingleton<AudioManager>.Instance.SetBgVolum(0);
+        MonoSingleton<AudioManager>.Instance.SetBgVolume(0);
     }
 
     private void OnClickManyBagBtn()
@@ -371,14 +371,14 @@ public class HomePanel : MonoBehaviour
         MonoSingleton<AudioManager>.Instance.PlayEffectAudio("click");
         transform.parent.Find("manybagPanel").gameObject.SetActive(true);
         NativeHelper.OnShowInsertVideo();
-        MonoSingleton<AudioManager>.Instance.SetBgVolum(0);
+        MonoSingleton<AudioManager>.Instance.SetBgVolume(0);
     }
 
     private void OnClickActiveBtn()
     {
         MonoSingleton<AudioManager>.Instance.PlayEffectAudio("click");
         NativeHelper.OnShowActiveTixian();
-        MonoSingleton<AudioManager>.Instance.SetBgVolum(0);
+        MonoSingleton<AudioManager>.Instance.SetBgVolume(0);
     }
 
     private void OnClickGetBtn()
@@ -557,7 +557,7 @@ public class HomePanel : MonoBehaviour
     }
 
 
-    private void ClickGetDevicInfoBtn()
+    private void ClickGetDeviceInfoBtn()
     {
         NativeHelper.OnGetDeviceInfo();
     }

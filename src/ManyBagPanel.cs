@@ -141,7 +141,7 @@ public class ManyBagPanel : MonoBehaviour
         gameObject.SetActive(false);
         if (HomePanel.Instance.isVoicePlay)
         {
-            MonoSingleton<AudioManager>.Instance.SetBgVolum(1);
+            MonoSingleton<AudioManager>.Instance.SetBgVolume(1);
         }
         MonoSingleton<EventManager>.Instance.Send("RefreshInfo");
     }

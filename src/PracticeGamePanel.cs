@@ -12,15 +12,15 @@ public class PracticeGamePanel : MonoBehaviour
     public Sprite wrongSpr;
 
     private Button backBtn;
-    private Button contiuneCloseBtn;
-    private Button contiuneBtn;
+    private Button continueCloseBtn;
+    private Button continueBtn;
 
     private Text numberText;
     private Text rightCountText;
     private Text questionText;
     private Text desText;
     private Transform optionTrans;
-    private Transform contiuneTrans;
+    private Transform continueTrans;
 
 
     private int rightNum;
@@ -35,8 +35,8 @@ public class PracticeGamePanel : MonoBehaviour
     void Start()
     {
         backBtn = transform.Find("back").GetComponent<Button>();
-        contiuneBtn = transform.Find("continue/jixu").GetComponent<Button>();
-        contiuneCloseBtn = transform.Find("continue/close").GetComponent<Button>();
+        continueBtn = transform.Find("continue/jixu").GetComponent<Button>();
+        continueCloseBtn = transform.Find("continue/close").GetComponent<Button>();
 
         numberText = transform.Find("broad/number").GetComponent<Text>();
         rightCountText = transform.Find("broad/rightNum").GetComponent<Text>();
@@ -44,11 +44,11 @@ public class PracticeGamePanel : MonoBehaviour
         questionText = transform.Find("broad/questionbg/question").GetComponent<Text>();
         desText = transform.Find("continue/tips").GetComponent<Text>();
         optionTrans = transform.Find("broad/optionbg");
-        contiuneTrans = transform.Find("continue");
+        continueTrans = transform.Find("continue");
 
         backBtn.onClick.AddListener(OnClickBackBtn);
-        contiuneCloseBtn.onClick.AddListener(OnClickContinueCloseBtn);
-        contiuneBtn.onClick.AddListener(OnClickContinue);
+        continueCloseBtn.onClick.AddListener(OnClickContinueCloseBtn);
+        continueBtn.onClick.AddListener(OnClickContinue);
     }
 
     private void OnEnable()
@@ -169,7 +169,7 @@ public class PracticeGamePanel : MonoBehaviour
     {
         if (Singleton<ApplicationData>.Instance.Check == 0)
         {
-            contiuneTrans.gameObject.SetActive(true);
+            continueTrans.gameObject.SetActive(true);
             desText.text = "恭喜你已答" + currentNum + "题";
         }
         else
@@ -188,13 +188,13 @@ public class PracticeGamePanel : MonoBehaviour
 
             MonoSingleton<NativeHelperCallBack>.Instance.onVideoCloseAction = ()=>
             {
-                contiuneTrans.gameObject.SetActive(false);
+                continueTrans.gameObject.SetActive(false);
                 GetQuestion(PracticePanel.Instance.Type);
             };
         }
         else
         {
-            contiuneTrans.gameObject.SetActive(false);
+            continueTrans.gameObject.SetActive(false);
             GetQuestion(PracticePanel.Instance.Type);
         }
     }
@@ -224,13 +224,13 @@ public class PracticeGamePanel : MonoBehaviour
                 });
 
 
-                contiuneTrans.gameObject.SetActive(false);
+                continueTrans.gameObject.SetActive(false);
                 GetQuestion(PracticePanel.Instance.Type);
             };
         }
         else
         {
-            contiuneTrans.gameObject.SetActive(false);
+            continueTrans.gameObject.SetActive(false);
             GetQuestion(PracticePanel.Instance.Type);
         }
     }

@@ -47,7 +47,7 @@ public class PracticePanel : MonoBehaviour
 
         if (HomePanel.Instance.isVoicePlay)
         {
-            MonoSingleton<AudioManager>.Instance.SetBgVolum(1);
+            MonoSingleton<AudioManager>.Instance.SetBgVolume(1);
         }
 
         MonoSingleton<EventManager>.Instance.Send("RefreshInfo");

@@ -146,9 +146,9 @@ public class SignPanel : MonoBehaviour
         }, null);
     }
 
-    private void sign(int isaudo)
+    private void sign(int isAuto)
     {
-        if (isaudo == 0)
+        if (isAuto == 0)
         {
             OnCloseCall1();
             return;
@@ -227,7 +227,7 @@ public class SignPanel : MonoBehaviour
             var tixianPanel = transform.parent.Find("tixianPanel").gameObject;
             if (tixianPanel.activeInHierarchy == false)
             {
-                AudioManager.Instance.SetBgVolum(1);
+                AudioManager.Instance.SetBgVolume(1);
             }
         }
         EventManager.Instance.Send("RefreshInfo");

@@ -88,7 +88,7 @@ public class invitePanel : MonoBehaviour
         // "0" is the count button's own key. It differs from "1" so the lasttype check doesn't
         // skip it, but it loads tier 1 data.
         teamBtn.onClick.AddListener(()=>{OnClickTeam("0");});
-        ruleCloseBtn.onClick.AddListener(()=>{OnClickClsoeRule();});
+        ruleCloseBtn.onClick.AddListener(()=>{OnClickCloseRule();});
         recordCloseBtn.onClick.AddListener(()=>{OnClickCloseRecord();});
         // btnList must hold at least three buttons. The index is the tier minus one, and the tier
         // also positions the underline.
@@ -153,7 +153,7 @@ public class invitePanel : MonoBehaviour
         gameObject.SetActive(false);
         // Background volume is restored only if sound was on in HomePanel.
         if(HomePanel.Instance.isVoicePlay)
-            MonoSingleton<AudioManager>.Instance.SetBgVolum(1);
+            MonoSingleton<AudioManager>.Instance.SetBgVolume(1);
         // Other screens refresh user info here, since balances may have changed.
         MonoSingleton<EventManager>.Instance.Send("RefreshInfo");
     }
@@ -224,7 +224,7 @@ public class invitePanel : MonoBehaviour
         MonoSingleton<AudioManager>.Instance.PlayEffectAudio("click");
         ruleObj.SetActive(true);
     }
-    void OnClickClsoeRule()
+    void OnClickCloseRule()
     {
         MonoSingleton<AudioManager>.Instance.PlayEffectAudio("click");
         ruleObj.SetActive(false);

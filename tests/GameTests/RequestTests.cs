@@ -277,12 +277,12 @@ public class RequestTests : GameTest
 			Assert.Equal("http://test.example/", PlayerPrefs.GetString("Persistent_Test_Url"));
 			Assert.Equal(0, PlayerPrefs.GetInt("use_test_url"));
 			PlayerPrefs.SetInt("use_test_url", 1);
-			APIRequest.intTestUrlConfig();
+			APIRequest.initTestUrlConfig();
 			Assert.True(APIRequest.bUseTestServer);
 			APIRequest.bUseTestServer = false;
 			PlayerPrefs.DeleteAll();
 			PlayerPrefs.SetInt("use_test_url", 1);
-			APIRequest.intTestUrlConfig();
+			APIRequest.initTestUrlConfig();
 			Assert.False(APIRequest.bUseTestServer);
 		}
 		finally
