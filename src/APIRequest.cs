@@ -18,7 +18,7 @@ public class APIRequest
     public static bool bUseHttpDNS = true;
     public static bool bUseIPUrlMode = false;
 	public static bool bUseTestServer = false;
-    const string flag = "Persistent_Test_Url";
+    const string kTestUrlKey = "Persistent_Test_Url";
 
 	public const HTTPMethods kHttpMethodDELETE = HTTPMethods.Delete;
 	public const HTTPMethods kHttpMethodPUT = HTTPMethods.Put;	
@@ -40,7 +40,7 @@ public class APIRequest
 
 	private HTTPRequest request;
 
-    const string flag1 = "use_test_url";
+    const string kUseTestUrlKey = "use_test_url";
 
 	/// <summary>
 	/// A non-empty url is stored as the persisted test address; an empty one leaves any stored
@@ -50,14 +50,14 @@ public class APIRequest
     {
         if (!string.IsNullOrEmpty(url))
         {
-			PlayerPrefs.SetString(flag, url);	
-			PlayerPrefs.SetInt(flag1, bUseTest ? 1 : 0);
+			PlayerPrefs.SetString(kTestUrlKey, url);	
+			PlayerPrefs.SetInt(kUseTestUrlKey, bUseTest ? 1 : 0);
 			APIRequest.bUseTestServer = bUseTest;
 		}
         else
         {
 			APIRequest.bUseTestServer = bUseTest;
-			PlayerPrefs.SetInt(flag1, bUseTest ? 1 : 0);
+			PlayerPrefs.SetInt(kUseTestUrlKey, bUseTest ? 1 : 0);
 		}
     }
 
@@ -70,9 +70,9 @@ public class APIRequest
         if (APIRequest.bUseTestServer)
             return;
 
-		if (!string.IsNullOrEmpty(PlayerPrefs.GetString(flag)))
+		if (!string.IsNullOrEmpty(PlayerPrefs.GetString(kTestUrlKey)))
 		{
-			bUseTestServer = PlayerPrefs.GetInt(flag1) > 0;
+			bUseTestServer = PlayerPrefs.GetInt(kUseTestUrlKey) > 0;
 		}
 	}
 
@@ -142,7 +142,7 @@ public class APIRequest
 		else
 		{
 			request.SetHeader("os", "andriod");
-			request.SetHeader("version", ApplicationData.Instance.Vision);
+			request.SetHeader("version", ApplicationData.Instance.Version);
 		}
 	}
 

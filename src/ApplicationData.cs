@@ -72,10 +72,10 @@ public class ApplicationData : Singleton<ApplicationData>
 
 	#region 用户登录基本信息
 	/// <summary>
-	/// This value is also sent as the version header when no native headers are set; it defaults to
-	/// "301".
+	/// Stored under the key "Vision". This value is also sent as the version header when no native
+	/// headers are set; it defaults to "301".
 	/// </summary>
-	public string Vision
+	public string Version
 	{
 		get
 		{
@@ -525,10 +525,10 @@ public class ApplicationData : Singleton<ApplicationData>
     }
 
     /// <summary>
-    /// Property and key are both "ShowInteractiveA7"; the two must stay equal to keep stored values
-    /// readable.
+    /// The key here is "ShowInteractiveA7", as with ShowInteractiveAD6, so values already saved on
+    /// devices stay readable.
     /// </summary>
-    public int ShowInteractiveA7
+    public int ShowInteractiveAD7
     {
         get
         {

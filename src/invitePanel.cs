@@ -186,11 +186,11 @@ public class invitePanel : MonoBehaviour
                 for(int i = 0;i < dataJsonNode.Count;i++)
                 {
                     GameObject obj = Instantiate(recordItem, contentTrans);
-                    Text valueText = obj.transform.GetChild(1).GetComponent<Text>();
-                    Text coustomText = obj.transform.GetChild(2).GetComponent<Text>();
+                    Text timeText = obj.transform.GetChild(1).GetComponent<Text>();
+                    Text priceText = obj.transform.GetChild(2).GetComponent<Text>();
                     Text statusText = obj.transform.GetChild(3).GetComponent<Text>();
-                    valueText.text = dataJsonNode[i]["created_at"];
-                    coustomText.text = dataJsonNode[i]["tx_price"];
+                    timeText.text = dataJsonNode[i]["created_at"];
+                    priceText.text = dataJsonNode[i]["tx_price"];
                     // States outside 1 to 4 leave the prefab's default status text.
                     switch(dataJsonNode[i]["state"].AsInt)
                     {

@@ -254,7 +254,7 @@ public class PanelTests : GameTest
 	{
 		var values = new (string property, string key, object first, object next)[]
 		{
-			("Check", "Check", 1, 0), ("Check1", "Check1", 1, 0), ("Check2", "Check2", 1, 0), ("Vision", "Vision", "301", "302"),
+			("Check", "Check", 1, 0), ("Check1", "Check1", 1, 0), ("Check2", "Check2", 1, 0), ("Version", "Vision", "301", "302"),
 			("isLogin", "isLogin", 0, 1), ("UserCount", "UserCount", 1, 2), ("Time", "Time", 0f, 2.5f), ("UID", "UID", null, "7"),
 			("NAME", "NAME", null, "n"), ("AVATAR_URL", "AVATAR_URL", null, "u"), ("SCORE", "SCORE", 0, 3), ("COIN", "COIN", 0, 4),
 			("FRUITCOUNT", "FRUITCOUNT", 0, 5), ("CURRENT_LEVEL", "CURRENT_LEVEL", 1, 2), ("isFirstLogin", "isFirstLogin", 0, 1),
@@ -263,7 +263,7 @@ public class PanelTests : GameTest
 			("ShowInteractiveAD1", "ShowInteractiveAD1", 0, 1), ("ShowInteractiveAD2", "ShowInteractiveAD2", 0, 1),
 			("ShowInteractiveAD3", "ShowInteractiveAD3", 0, 1), ("ShowInteractiveAD4", "ShowInteractiveAD4", 0, 1),
 			("ShowInteractiveAD5", "ShowInteractiveAD5", 0, 1), ("ShowInteractiveAD6", "ShowInteractiveA6", 0, 1),
-			("ShowInteractiveA7", "ShowInteractiveA7", 0, 1), ("ShowManyRedBag", "ShowManyRedBag", 0, 1),
+			("ShowInteractiveAD7", "ShowInteractiveA7", 0, 1), ("ShowManyRedBag", "ShowManyRedBag", 0, 1),
 		};
 		string file = Path.Combine(Application.persistentDataPath, "prefs.json");
 		foreach (var v in values)
