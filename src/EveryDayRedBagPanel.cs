@@ -91,7 +91,7 @@ public class EveryDayRedBagPanel : MonoBehaviour
                             btn.onClick.AddListener(delegate {
                                 MonoSingleton<AudioManager>.Instance.PlayEffectAudio("click");
                                 NativeHelper.OnShowRewardVideo();
-                                MonoSingleton<NativeHelperCallBack>.Instance.onVideoCloseAction = () => { OnCloseCall1(btn.gameObject); };
+                                MonoSingleton<NativeHelperCallBack>.Instance.onVideoCloseAction = () => { OnFourBagVideoClose(btn.gameObject); };
                             });
                             break;
                         case 2://点击翻倍
@@ -130,10 +130,10 @@ public class EveryDayRedBagPanel : MonoBehaviour
     {
         MonoSingleton<AudioManager>.Instance.PlayEffectAudio("click");
         NativeHelper.OnShowRewardVideo();
-        MonoSingleton<NativeHelperCallBack>.Instance.onVideoCloseAction = () => { OnCloseCall2(obj); };
+        MonoSingleton<NativeHelperCallBack>.Instance.onVideoCloseAction = () => { OnDoubleVideoClose(obj); };
     }
 
-    void OnCloseCall2(GameObject obj)
+    void OnDoubleVideoClose(GameObject obj)
     {
         //上ADLOG
         var dic = new Dictionary<string, string>();
@@ -177,7 +177,7 @@ public class EveryDayRedBagPanel : MonoBehaviour
             }
         });
     }
-    void OnCloseCall1(GameObject obj)
+    void OnFourBagVideoClose(GameObject obj)
     {
         //上ADLOG
         var dic = new Dictionary<string, string>();
@@ -256,7 +256,7 @@ public class EveryDayRedBagPanel : MonoBehaviour
         if (is_video)
         {
             NativeHelper.OnShowRewardVideo();
-            MonoSingleton<NativeHelperCallBack>.Instance.onVideoCloseAction = OnCloseCall;
+            MonoSingleton<NativeHelperCallBack>.Instance.onVideoCloseAction = OnOpenVideoClose;
         }
         else
         {
@@ -276,7 +276,7 @@ public class EveryDayRedBagPanel : MonoBehaviour
         }
     }
 
-    void OnCloseCall()
+    void OnOpenVideoClose()
     {
         //上ADLOG
         var dic = new Dictionary<string, string>();

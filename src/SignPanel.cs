@@ -150,20 +150,20 @@ public class SignPanel : MonoBehaviour
     {
         if (isAuto == 0)
         {
-            OnCloseCall1();
+            OnSignVideoClose();
             return;
         }
 
         NativeHelper.OnShowRewardVideo();
         MonoSingleton<NativeHelperCallBack>.Instance.onVideoCloseAction = () =>
         {
-            OnCloseCall1();
+            OnSignVideoClose();
         };
     }
 
     
 
-    private void OnCloseCall1()
+    private void OnSignVideoClose()
     {
         Dictionary<string, string> lstKeyValue = new Dictionary<string, string>();
         lstKeyValue.Add("uid", ApplicationData.Instance.UID);
@@ -239,13 +239,13 @@ public class SignPanel : MonoBehaviour
         NativeHelper.OnShowRewardVideo();
         MonoSingleton<NativeHelperCallBack>.Instance.onVideoCloseAction = () =>
         {
-            OnCloseCall(day);
+            OnDoubleVideoClose(day);
         };
     }
 
 
 
-    private void OnCloseCall(string day)
+    private void OnDoubleVideoClose(string day)
     {
         Dictionary<string, string> lstKeyValue = new Dictionary<string, string>();
         lstKeyValue.Add("uid", ApplicationData.Instance.UID);
