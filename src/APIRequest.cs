@@ -434,7 +434,7 @@ public class APIRequest
 			ProcessFragments(response.GetStreamedFragments());
 			// Progress is bytes written divided by Content-Length, e.g. 262144 / 1048576 = 0.25;
 			// when the header is missing the divisor stays -1 and the value is negative.
-			downloadProgress = (float)downloadedLength / (float)downloadContentLength;
+			downloadProgress = (float)downloadedLength / downloadContentLength;
 			if (onDownloadProgressCallback != null)
 				onDownloadProgressCallback(this, downloadProgress);
 		}

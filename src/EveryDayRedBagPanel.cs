@@ -44,7 +44,7 @@ public class EveryDayRedBagPanel : MonoBehaviour
                     ApplicationData.Instance.isOpen = 1;
                     firstBagTrans.gameObject.SetActive(true);
                     firstBagTrans.GetChild(1).GetChild(2).GetComponent<Button>().onClick.AddListener(OnClickOpen);
-                    firstBagTrans.GetChild(1).GetChild(2).transform.DOScale(1.1f, 0.5f).SetLoops(-1, LoopType.Yoyo);
+                    firstBagTrans.GetChild(1).GetChild(2).DOScale(1.1f, 0.5f).SetLoops(-1, LoopType.Yoyo);
                 }
                 else
                 {
@@ -205,7 +205,7 @@ public class EveryDayRedBagPanel : MonoBehaviour
                 var data = JSON.Parse(responseText)["data"];
                 obj.transform.GetChild(1).gameObject.SetActive(true);
                 obj.transform.GetChild(1).GetChild(0).GetComponent<Text>().text = "+" + (string)data["award"];
-                if ((bool)data["stop_double"])//领取
+                if (data["stop_double"])//领取
                 {
                     obj.transform.GetChild(1).GetChild(2).GetComponent<Text>().text = "已领取";
                     obj.transform.GetChild(1).GetChild(2).GetComponent<Text>().color = color3;

@@ -76,7 +76,7 @@ public class FinishPanel : MonoBehaviour
             if (isSuccess)
             {
                 var data = JSON.Parse(responseText)["data"];
-                NativeHelper.OnWechatShare((string)data["url"], (string)data["share_title"], (string)data["share_desc"], (string)data["share_img"]);
+                NativeHelper.OnWechatShare(data["url"], data["share_title"], data["share_desc"], data["share_img"]);
             }
             else
             {

@@ -91,7 +91,7 @@ public class GamePanel : MonoBehaviour
     void Update()
     {
         if (!hasFinished) time -= Time.deltaTime;
-        passBagTrans1.GetChild(1).transform.Rotate(rotaVec, Time.deltaTime * 50);
+        passBagTrans1.GetChild(1).Rotate(rotaVec, Time.deltaTime * 50);
         timeText.text = ((int)time).ToString();
         if (time < 0)
         {
@@ -130,19 +130,19 @@ public class GamePanel : MonoBehaviour
             if (isSuccess)
             {
                 JSONNode jsonData = JSON.Parse(responseText)["data"];
-                currentNum = (int)jsonData["curr_ti"];
+                currentNum = jsonData["curr_ti"];
                 countText.text = (string)jsonData["tcash"] + "\n≈<size=20>" + (string)jsonData["cash"] + "元</size>";
                 numberText.text = "第" + currentNum + "题";
                 rightCountText.text = (string)jsonData["ok_ti"] + "题";
                 totalTime = jsonData["kill_time"].AsFloat;
-                isSeeVideo = jsonData["is_video"].AsInt == 1 ? true : false;
+                isSeeVideo = jsonData["is_video"].AsInt == 1;
                 time = totalTime;
                 hasFinished = false;
-                questionText.text = (string)jsonData["ti"]["issue"];
-                rightNum = (int)jsonData["ti"]["result"];
+                questionText.text = jsonData["ti"]["issue"];
+                rightNum = jsonData["ti"]["result"];
 
 
-                isShowInsertVideo = jsonData["is_video_cha"].AsInt == 1 ? true : false;
+                isShowInsertVideo = jsonData["is_video_cha"].AsInt == 1;
                 if (isShowInsertVideo) NativeHelper.OnShowInsertVideo();
 
                 for (int i = 0; i < 4; i++)
@@ -155,7 +155,7 @@ public class GamePanel : MonoBehaviour
                     optionTrans.GetChild(i).gameObject.SetActive(true);
                     optionTrans.GetChild(i).GetComponent<Image>().sprite = normalSpr;
                     optionTrans.GetChild(i).GetChild(0).GetComponent<Text>().color = normalcolor;
-                    optionTrans.GetChild(i).GetChild(0).GetComponent<Text>().text = (string)jsonData["ti"]["check"][i];
+                    optionTrans.GetChild(i).GetChild(0).GetComponent<Text>().text = jsonData["ti"]["check"][i];
                     optionTrans.GetChild(i).GetComponent<Button>().onClick.RemoveAllListeners();
                     if (i == rightNum - 1)
                     {
@@ -245,7 +245,7 @@ public class GamePanel : MonoBehaviour
                 JSONNode jsonData = jsonNode["data"];
 
 
-                passbagMoney = (float)jsonData["money"];
+                passbagMoney = jsonData["money"];
                 closeType = -1;
                 if (jsonData["defalut_num"].AsInt == 0)
                 {
@@ -353,7 +353,7 @@ public class GamePanel : MonoBehaviour
     {
         MonoSingleton<AudioManager>.Instance.PlayEffectAudio("bag");
 
-        passBagTrans1.GetChild(5).transform.DOScale(1.1f, 0.8f).SetLoops(-1);
+        passBagTrans1.GetChild(5).DOScale(1.1f, 0.8f).SetLoops(-1);
         passBagTrans1.GetChild(5).GetComponent<Image>().sprite = passbagBtnSpr[0];
         passBagTrans1.gameObject.SetActive(true);
         passBagTrans1.GetChild(0).GetComponent<Button>().onClick.RemoveAllListeners();
@@ -462,7 +462,7 @@ public class GamePanel : MonoBehaviour
                         {
                             JSONNode jsonNode = JSON.Parse(responseText);
                             JSONNode jsonData = jsonNode["data"];
-                            passbagDoubleID = (string)jsonData["r_double_id"];
+                            passbagDoubleID = jsonData["r_double_id"];
                             passBagTrans1.GetChild(5).GetComponent<Image>().sprite = passbagBtnSpr[1];
                             passBagTrans1.GetChild(3).GetComponent<Text>().text = "+<size=72>" + (string)jsonData["r_money"] + "</size>";
                             passBagTrans1.GetChild(5).GetChild(0).gameObject.SetActive(true);
@@ -471,7 +471,7 @@ public class GamePanel : MonoBehaviour
                             if (string.IsNullOrEmpty(passbagDoubleID))
                             {
                                 passBagTrans1.GetChild(5).GetChild(0).gameObject.SetActive(false);
-                                passBagTrans1.GetChild(5).transform.DOScale(1, 0).SetLoops(-1);
+                                passBagTrans1.GetChild(5).DOScale(1, 0).SetLoops(-1);
                                 passBagTrans1.GetChild(5).GetComponent<Image>().sprite = passbagBtnSpr[2];
                                 passBagTrans1.GetChild(5).GetComponent<Button>().enabled = false;
                             }
@@ -486,7 +486,7 @@ public class GamePanel : MonoBehaviour
         }
         else
         {
-            passBagTrans1.GetChild(5).transform.DOScale(1, 0).SetLoops(-1);
+            passBagTrans1.GetChild(5).DOScale(1, 0).SetLoops(-1);
             passBagTrans1.GetChild(5).GetComponent<Button>().enabled = false;
             passBagTrans1.GetChild(5).GetComponent<Image>().sprite = passbagBtnSpr[2];
             passBagTrans1.GetChild(5).GetChild(0).gameObject.SetActive(false);
@@ -583,7 +583,7 @@ public class GamePanel : MonoBehaviour
                     passBagTrans.GetChild(2).gameObject.SetActive(true);
                     passbagDoubleID = jsonData["double_id"];
                     passBagTrans.GetChild(2).GetChild(0).GetComponent<Text>().text = "+" + (string)jsonData["money"] + "<size=48></size>";
-                    if (!(bool)jsonData["stop_double"])
+                    if (!jsonData["stop_double"])
                     {
                         passBagTrans.GetChild(2).GetChild(2).GetChild(0).gameObject.SetActive(true);
                         passBagTrans.GetChild(2).GetChild(2).GetChild(0).GetComponent<Text>().text = "点击翻10倍\n<size=24>今日剩余" + (string)jsonData["stop_num"] + "次</size>";
@@ -784,7 +784,7 @@ public class GamePanel : MonoBehaviour
                     leijiTrans.GetChild(1).gameObject.SetActive(false);
                     leijiTrans.GetChild(2).gameObject.SetActive(true);
                     leijiTrans.GetChild(2).GetChild(1).GetComponent<Text>().text = "+" + (string)jsonData["money"] + "<size=48></size>";
-                    if (!(bool)jsonData["stop_double"])
+                    if (!jsonData["stop_double"])
                     {
                         leijiTrans.GetChild(2).GetChild(7).GetChild(0).gameObject.SetActive(true);
                         leijiTrans.GetChild(2).GetChild(7).GetChild(0).GetComponent<Text>().text = "点击翻10倍\n<size=24>今日剩余" + (string)jsonData["stop_num"] + "次</size>";

@@ -81,7 +81,7 @@ public class HomePanel : MonoBehaviour
                 if (isSuccess)
                 {
                     JSONNode loginInfo = JSON.Parse(responseText)["data"];
-                    Singleton<ApplicationData>.Instance.UID = (string)loginInfo["uid"];
+                    Singleton<ApplicationData>.Instance.UID = loginInfo["uid"];
                     OnRefreshUserInfo();
                     NativeHelper.OnReportDeviceInfo();
                     if (Singleton<ApplicationData>.Instance.isOpen == 0 && Singleton<ApplicationData>.Instance.Check != 1)
@@ -184,11 +184,11 @@ public class HomePanel : MonoBehaviour
                     }
                     else
                     {
-                        countText.text = (string)userInfo["nickname"];
+                        countText.text = userInfo["nickname"];
                         countText.fontSize = 22;
                     }
 
-                    if ((bool)userInfo["task_tx"])
+                    if (userInfo["task_tx"])
                     {
                         activeBtn.gameObject.SetActive(true);
                     }
@@ -206,8 +206,8 @@ public class HomePanel : MonoBehaviour
                         tenBtn.gameObject.SetActive(false);
                     }
 
-                    time = (float)userInfo["time"];
-                    getNum = (int)userInfo["num"];
+                    time = userInfo["time"];
+                    getNum = userInfo["num"];
 
                     tipsText.text = "答到第" + (string)userInfo["five_count"] + "题后可提现哟~还差" + ((int)userInfo["five_count"] - (int)userInfo["five_curr"]) + "题";
                     slider.value = userInfo["five_curr"].AsFloat / (float)userInfo["five_count"];
@@ -422,9 +422,9 @@ public class HomePanel : MonoBehaviour
                         {
                             JSONNode result = JSON.Parse(responseText);
                             JSONNode ling = result["data"];
-                            time = (float)ling["time"];
-                            getNum = (int)ling["num"];
-                            MonoSingleton<DialogPanel>.Instance.showDialog((string)result["message"]);
+                            time = ling["time"];
+                            getNum = ling["num"];
+                            MonoSingleton<DialogPanel>.Instance.showDialog(result["message"]);
                             MonoSingleton<EventManager>.Instance.Send("RefreshInfo");
                         }
                         else
@@ -449,7 +449,7 @@ public class HomePanel : MonoBehaviour
             firstBagTrans.gameObject.SetActive(false);
             MonoSingleton<EventManager>.Instance.Send("RefreshInfo");
         });
-        firstBagTrans.GetChild(1).GetChild(2).transform.DOScale(1.1f, 1f).SetLoops(-1, LoopType.Yoyo);
+        firstBagTrans.GetChild(1).GetChild(2).DOScale(1.1f, 1f).SetLoops(-1, LoopType.Yoyo);
         firstBagTrans.GetChild(1).GetChild(2).GetComponent<Button>().onClick.AddListener(OnFirstBagGet);
     }
 
@@ -491,7 +491,7 @@ public class HomePanel : MonoBehaviour
                         firstBagTrans.GetChild(2).gameObject.SetActive(true);
                         firstBagTrans.GetChild(2).GetChild(1).GetComponent<Text>().text = (string)rds["award"] + "<size=48>元</size>";
                         firstBagTrans.GetChild(2).GetChild(3).GetComponent<Image>().sprite = firstbagBtnSpr[0];
-                        firstBagTrans.GetChild(2).GetChild(3).transform.DOScale(1.1f, 1f).SetLoops(-1, LoopType.Yoyo);
+                        firstBagTrans.GetChild(2).GetChild(3).DOScale(1.1f, 1f).SetLoops(-1, LoopType.Yoyo);
                         firstBagTrans.GetChild(2).GetChild(3).GetComponent<Button>().onClick.AddListener(OnFirstBagDouble);
                     }
                     else
@@ -538,7 +538,7 @@ public class HomePanel : MonoBehaviour
                         firstBagTrans.GetChild(2).GetChild(1).GetComponent<Text>().text = (string)rds["award"] + "<size=48>元</size>";
                         if(rds["double"].AsInt == 1)
                         {
-                            firstBagTrans.GetChild(2).GetChild(3).transform.DOPause();
+                            firstBagTrans.GetChild(2).GetChild(3).DOPause();
                             firstBagTrans.GetChild(2).GetChild(3).GetComponent<Image>().sprite = firstbagBtnSpr[2];
                             firstBagTrans.GetChild(2).GetChild(3).GetComponent<Button>().enabled = false;
                         }
@@ -566,7 +566,7 @@ public class HomePanel : MonoBehaviour
     {
         int hours = totalSeconds / 3600;             // 小时
         string sHours = hours < 10 ? "0" + hours : hours.ToString();
-        int minutes = (int)(totalSeconds - hours * 3600) / 60; // 分钟
+        int minutes = (totalSeconds - hours * 3600) / 60; // 分钟
         string sMinutes = minutes < 10 ? "0" + minutes : minutes.ToString();
         int seconds = totalSeconds - hours * 3600 - minutes * 60;
         string sSeconds = seconds < 10 ? "0" + seconds : seconds.ToString();

@@ -84,7 +84,7 @@ public class SignPanel : MonoBehaviour
                             {
                                 daysObj[i].transform.GetChild(3).gameObject.SetActive(true);
                                 daysObj[i].transform.GetChild(2).GetComponent<Text>().text = "已签到";
-                                doubleBtn.transform.GetComponent<Image>().sprite = btnSprite[1];
+                                doubleBtn.GetComponent<Image>().sprite = btnSprite[1];
                                 doubleBtn.enabled = false;
                             }
                             else
@@ -207,7 +207,7 @@ public class SignPanel : MonoBehaviour
                             DialogPanel.Instance.showDialog("签到成功！");
                             daysObj[i].transform.GetChild(3).gameObject.SetActive(true);
                             daysObj[i].GetComponent<Button>().enabled = false;
-                            doubleBtn.transform.GetComponent<Image>().sprite = btnSprite[1];
+                            doubleBtn.GetComponent<Image>().sprite = btnSprite[1];
                             doubleBtn.enabled = false;
                         }
                     }
@@ -279,7 +279,7 @@ public class SignPanel : MonoBehaviour
                         daysObj[i].transform.GetChild(2).GetComponent<Text>().text = "已签到";
                         daysObj[i].transform.GetChild(3).gameObject.SetActive(true);
                         daysObj[i].GetComponent<Button>().enabled = false;
-                        doubleBtn.transform.GetComponent<Image>().sprite = btnSprite[1];
+                        doubleBtn.GetComponent<Image>().sprite = btnSprite[1];
                         doubleBtn.enabled = false;
                     }
                 }

@@ -124,9 +124,9 @@ public class invitePanel : MonoBehaviour
                 realCount.text = (string)dataJsonNode["money"] + "<size=30>元</size>";
                 tdCount.text = (string)dataJsonNode["td_money"] + "<size=24>元</size>";
                 tsCount.text = (string)dataJsonNode["ts_money"] + "<size=24>元</size>";
-                // The explicit float cast reads the JSON value as a number. A missing field gives
+                // The float conversion reads the JSON value as a number. A missing field gives
                 // 0, which blocks withdrawal.
-                count = (float)dataJsonNode["money"];
+                count = dataJsonNode["money"];
                 if(dataJsonNode["ready_activate_money"].AsFloat > 0)
                 {
                     readyactiveBtn.gameObject.SetActive(true);
@@ -269,13 +269,13 @@ public class invitePanel : MonoBehaviour
             var dataJsonNode = jsonNode["data"];
             if (isSuccess)
             {
-                MonoSingleton<DialogPanel>.Instance.showDialog((string)jsonNode["message"]);
+                MonoSingleton<DialogPanel>.Instance.showDialog(jsonNode["message"]);
                 // After a successful withdrawal the totals are reloaded, which also updates count.
                 Init();
             }
             else
             {
-                MonoSingleton<DialogPanel>.Instance.showDialog((string)jsonNode["code"]);
+                MonoSingleton<DialogPanel>.Instance.showDialog(jsonNode["code"]);
                 Debug.LogError("APIRquest Error");
             }
         });
