@@ -11,7 +11,7 @@ public class GamePanel : MonoBehaviour
 {
     public static GamePanel Instance;
 
-    private Color normalcolor = new Color(0.8039216f, 0.34117648f, 0f, 1f);
+    private Color normalcolor = new Color(205 / 255f, 87 / 255f, 0 / 255f, 1);
     private Color answercolor = Color.white;
 
     public Sprite normalSpr;
