@@ -227,14 +227,12 @@ public class APIRequest
 		// instead of failing the call.
 		if (!string.IsNullOrEmpty(uploadImagePath) && File.Exists(uploadImagePath))
 		{
-			byte[] tmpByte = File.ReadAllBytes(uploadImagePath);
-			request.AddBinaryData("avatar_file", tmpByte, "avatar.jpg", "image/jpeg");
+			request.AddBinaryData("avatar_file", File.ReadAllBytes(uploadImagePath), "avatar.jpg", "image/jpeg");
 		}
 		string debugText = "Request " + request.MethodType.ToString() + " " + request.Uri.AbsoluteUri;
 		if (paramsDict != null && method != HTTPMethods.Get)
 		{
-			string tmpString = ParamsUrlFromDict(paramsDict);
-			debugText += " params:[" + tmpString + "]";
+			debugText += " params:[" + ParamsUrlFromDict(paramsDict) + "]";
 		}
 		Debug.Log(string.Format("<color=#ffff00>{0}</color>", debugText));
 		// The timeout is set just before sending, so SetTimeOut must be chained before Send to
